@@ -23,14 +23,14 @@ namespace Alrinor.Setup.Captivate.Preprocess
         };
 
         /// <summary>
-        /// True when the path ends with any ignored entry. The separators are backslashes, so a
-        /// path built with forward slashes never matches.
+        /// True when the path ends with any ignored entry, its backslashes read as the platform's
+        /// directory separator.
         /// </summary>
         static bool IsIgnoredFolder(string folderPath)
         {
             foreach (var f in IgnoredFolders)
             {
-                if (folderPath.EndsWith(f))
+                if (folderPath.EndsWith(f.Replace('\\', Path.DirectorySeparatorChar)))
                 {
                     return true;
                 }
