@@ -1,4 +1,3 @@
-using Alrinor.Setup.Captivate.Mba.Base;
 using System.Windows.Controls;
 using Alrinor.Setup.Captivate.Setup;
 using System.Diagnostics.CodeAnalysis;

@@ -1,5 +1,3 @@
-using Alrinor.Setup.Captivate.Mba.Base;
-using Alrinor.Setup.Captivate.Mba.Ext;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;

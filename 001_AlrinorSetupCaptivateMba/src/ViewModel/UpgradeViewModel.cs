@@ -1,0 +1,8 @@
+namespace Alrinor.Setup.Captivate.Mba.ViewModel
+{
+	internal class UpgradeViewModel : ViewModelBase
+	{
+		public UpgradeViewModel(RootViewModel rootViewModel)
+			: base(rootViewModel) { }
+	}
+}
