@@ -223,11 +223,8 @@ namespace Alrinor.Setup.Captivate.Mba.Models
 		{
 			Result = status;
 			ErrorCode = ToErrorCode(status);
-			if (ErrorCode == SystemErrorCode.Success && RequestedAction == LaunchAction.Install)
-			{
-				LaunchCaptivatePossible = true;
-			}
-			else if (ErrorCode == SystemErrorCode.Success && RequestedAction == LaunchAction.Uninstall)
+			LaunchCaptivatePossible = ErrorCode == SystemErrorCode.Success && RequestedAction == LaunchAction.Install;
+			if (ErrorCode == SystemErrorCode.Success && RequestedAction == LaunchAction.Uninstall)
 			{
 				foreach (string folder in ApplicationDataFolders)
 				{
