@@ -4,7 +4,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 
@@ -38,12 +37,11 @@ namespace System.Management
             }
 
             var objects = new List<ManagementBaseObject>();
-            string cmdlinePath = "/proc/" + int.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) + "/cmdline";
             try
             {
                 // The arguments are separated, and ended, by NUL characters.
-                string[] arguments = File.ReadAllText(cmdlinePath).TrimEnd('\0').Split('\0');
-                var properties = new Dictionary<string, object> { ["CommandLine"] = string.Join(" ", arguments) };
+                string commandLine = File.ReadAllText("/proc/" + match.Groups[1].Value + "/cmdline").TrimEnd('\0').Replace('\0', ' ');
+                var properties = new Dictionary<string, object> { ["CommandLine"] = commandLine };
                 objects.Add(new ManagementBaseObject(properties));
             }
             catch (Exception exception) when (exception is FileNotFoundException || exception is DirectoryNotFoundException)
