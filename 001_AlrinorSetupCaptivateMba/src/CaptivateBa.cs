@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Alrinor.Setup.Captivate.Mba.Models;
@@ -122,6 +123,7 @@ namespace Alrinor.Setup.Captivate.Mba
             {
                 return false;
             }
+            localKey.Dispose();
 
             localKey = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\App Paths\\AlrinorCaptivate.exe");
             if (localKey == null)
@@ -132,6 +134,7 @@ namespace Alrinor.Setup.Captivate.Mba
             // The default value of the App Paths key holds the executable path. If it is missing,
             // keyValue is null and File.Exists returns false rather than throwing.
             string keyValue = localKey.GetValue("")?.ToString();
+            localKey.Dispose();
             Logger.Log(LogLevel.Verbose, "Found AlrinorCaptivate.exe in registry:" + keyValue);
             if (File.Exists(keyValue))
             {
@@ -412,7 +415,8 @@ namespace Alrinor.Setup.Captivate.Mba
         protected override void Run()
         {
             // Starts as 1 so that every early return and every caught exception reports failure to
-            // the engine. Only a completed Application.Run replaces it with bundle.Result.
+            // the engine. Only a started elevated relaunch (0) or a completed Application.Run
+            // (bundle.Result) replaces it.
             int result = 1;
 
             try
@@ -451,19 +455,23 @@ namespace Alrinor.Setup.Captivate.Mba
                     Logger.Log(LogLevel.Verbose, "Is Admin:" + IsAdministrator().ToString() + "is Elevated:" + IsElevated().ToString());
                     // Both checks must pass. IsAdministrator tests role membership of the token,
                     // while IsElevated tests whether the token owner is the Administrators SID.
-                    // Either being false triggers a relaunch of Setup_x64.exe with the "runas"
-                    // verb, and this process then returns with result 1.
+                    // Either being false triggers a relaunch, with the "runas" verb, of the bundle
+                    // file that was first started, with the same action and arguments. This
+                    // process then returns with result 0, or 1 when the relaunch did not start.
                     if (!IsAdministrator() || !IsElevated())
                     {
                         var startInfo = new ProcessStartInfo
                         {
                             UseShellExecute = true,
                             Verb = "runas",
-                            FileName = System.Environment.CurrentDirectory + "\\Setup_x64.exe"
+                            FileName = Engine.StringVariables["WixBundleOriginalSource"],
+                            Arguments = (Command.Action == LaunchAction.Uninstall ? "/uninstall " : string.Empty)
+                                + string.Join(" ", Command.GetCommandLineArgs().Select(arg => "\"" + arg + "\""))
                         };
                         try
                         {
                             Process.Start(startInfo);
+                            result = 0;
                             return;
                         }
                         catch (Exception ex)

@@ -2,6 +2,7 @@ using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows;
@@ -90,7 +91,7 @@ namespace Alrinor.Setup.Captivate.Mba
 			builder.Append($"\targ[{argumentIndex}]:{type.Name}");
 
 			// Enums and primitives print their value; other types list their public instance
-			// properties, one per line.
+			// properties, one per line, leaving out indexers, which have no value without an index.
 			if (type.IsEnum || type.IsPrimitive)
 			{
 				builder.AppendLine();
@@ -100,7 +101,7 @@ namespace Alrinor.Setup.Captivate.Mba
 			}
 
 			var properties = type.GetProperties(BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public);
-			foreach (var property in properties)
+			foreach (var property in properties.Where(p => p.GetIndexParameters().Length == 0))
 			{
 				builder.AppendLine();
 				// A property getter that throws ends the whole message, which LogMethod then

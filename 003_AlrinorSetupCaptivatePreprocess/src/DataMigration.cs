@@ -355,6 +355,8 @@ namespace Alrinor.Setup.Captivate.Preprocess
                     Log.Info("File copied:" + filePath);
                     var fileName = Path.GetFileName(filePath);
                     var followingPath = Path.Combine(destPath, fileName);
+                    // CopyDirectory skips the System folder, so on a fresh destination it is made here.
+                    Directory.CreateDirectory(destPath);
                     File.Copy(filePath, followingPath, true);
                 }
                 else

@@ -36,9 +36,9 @@ namespace PanConnectionCS
             {
                 return;
             }
-            // The "hh" format gives a 12-hour clock, so a morning run and an evening run at the
-            // same clock time get the same name and append to one file.
-            String dateTime = DateTime.Now.ToString("yyyyMMdd_hhmmss");
+            // The "HH" format gives a 24-hour clock, so a morning run and an evening run get
+            // their own files, and the names sort by time.
+            String dateTime = DateTime.Now.ToString("yyyyMMdd_HHmmss");
             
             String tempPath = Path.GetTempPath();
             String folder = Path.Combine(tempPath, "ui_automation");

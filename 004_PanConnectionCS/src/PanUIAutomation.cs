@@ -37,6 +37,11 @@ namespace PanConnectionCS
         private const string DEVICES_AND_PRINTERS_PATH  = CONTROL_PANEL_CLSID  + BACKSLASH_SEPARATOR
                                                         + CONTROL_PANEL_HARDWARE_AND_SOUND_PAGE + BACKSLASH_SEPARATOR
                                                         + DEVICES_AND_PRINTERS_CLSID;
+        /// <summary>
+        /// The Devices and Printers window's title in the system's language. Other folder windows
+        /// share its class name, so only the title tells it apart from them.
+        /// </summary>
+        private static readonly string DEVICES_AND_PRINTERS_WINDOW_NAME = Window.GetShellFolderName(DEVICES_AND_PRINTERS_PATH);
 
         private static readonly String[] POP_UP_MSG_CLASS_NAMES = { "#32770", "#32769" };
         private const  string            BUTTON_IDENTIFIER      = "Button";
@@ -73,7 +78,7 @@ namespace PanConnectionCS
         private static RC RunSequence(Settings settings)
         {
             // Windows left from an earlier run are closed first, because FindExplorerWindow takes
-            // the first window with this class name and could attach to a stale one.
+            // the first window with this class name and title and could attach to a stale one.
             CloseAllDevicesAndPrintersWindows();
             WindowInfo window = OpenDevicesAndPrintersWindow(DEVICES_AND_PRINTERS_PATH);
             EnsureMinimumWindowWidth(window.Handle);
@@ -135,9 +140,9 @@ namespace PanConnectionCS
 
         private static AutomationElement FindExplorerWindow()
         {
-            PropertyCondition findDevicesAndPrintersWindow = new PropertyCondition(
-                AutomationElement.ClassNameProperty,
-                DEVICES_AND_PRINTERS_WINDOW_CLASS_NAME);
+            Condition findDevicesAndPrintersWindow = new AndCondition(
+                new PropertyCondition(AutomationElement.ClassNameProperty, DEVICES_AND_PRINTERS_WINDOW_CLASS_NAME),
+                new PropertyCondition(AutomationElement.NameProperty, DEVICES_AND_PRINTERS_WINDOW_NAME));
 
             Logger.Log("find explorer window");
             // Only top-level windows, the direct children of the desktop root, are searched.
@@ -159,10 +164,10 @@ namespace PanConnectionCS
             int rety = 0;
             // The retry cap stops an endless loop when a window refuses to close. With a limit of
             // 100, the check allows up to 101 attempts.
-            while (Window.Exists(DEVICES_AND_PRINTERS_WINDOW_CLASS_NAME)
+            while (Window.Exists(DEVICES_AND_PRINTERS_WINDOW_CLASS_NAME, DEVICES_AND_PRINTERS_WINDOW_NAME)
                 && rety <= CLOSE_WINDOW_MAX_RETRIES)
             {
-                IntPtr window = Window.Find(DEVICES_AND_PRINTERS_WINDOW_CLASS_NAME);
+                IntPtr window = Window.Find(DEVICES_AND_PRINTERS_WINDOW_CLASS_NAME, DEVICES_AND_PRINTERS_WINDOW_NAME);
                 Window.Close(window);
                 Utilities.SleepNoLog(AUTOMATION_RETRY_DELAY_MS);
                 rety++;
@@ -171,8 +176,8 @@ namespace PanConnectionCS
 
         /// <summary>
         /// Waits first, then closes one pop-up per pass, handling at most
-        /// MAX_NUMBER_OF_POPUP_MESSAGES_TO_CLOSE. If the cap is reached and the last pass still
-        /// found a pop-up, it throws, even if nothing else was left.
+        /// MAX_NUMBER_OF_POPUP_MESSAGES_TO_CLOSE. If the cap is reached, it waits once more and
+        /// throws only when a pop-up is still open.
         /// </summary>
         private static void CloseAllPopupMessages(uint processId)
         {
@@ -196,6 +201,11 @@ namespace PanConnectionCS
             
             Logger.indentation -= 2;
             Logger.Log("Finished CloseAllPopupMessages");
+            if (pop_up_message_found)
+            {
+                Utilities.Sleep(Timeouts.WAIT_FOR_POPUP_MESSAGE_TIMEOUT_MS);
+                pop_up_message_found = Window.FindFirstWindowByProcessID(processId, POP_UP_MSG_CLASS_NAMES.ToList()) != IntPtr.Zero;
+            }
             if (pop_up_message_found)
             {
                 throw new PanAutomationException(RC.ERROR_COULD_NOT_CLOSE_ALL_POPUP_MESSAGES);
@@ -236,7 +246,8 @@ namespace PanConnectionCS
             // The "shell:" prefix opens the namespace path built from the CLSIDs.
             Process process = Process.Start("explorer.exe", "shell:" + CLSIDKey);
             Logger.Log("Explorer process id =  " + process.Id.ToString());
-            IntPtr windowHandle = Window.WaitForWindow(DEVICES_AND_PRINTERS_WINDOW_CLASS_NAME, Timeouts.DEVICES_AND_PRINTERS_WINDOW_SHOWN_TIMEOUT_MS);
+            process.Dispose();
+            IntPtr windowHandle = Window.WaitForWindow(DEVICES_AND_PRINTERS_WINDOW_CLASS_NAME, Timeouts.DEVICES_AND_PRINTERS_WINDOW_SHOWN_TIMEOUT_MS, DEVICES_AND_PRINTERS_WINDOW_NAME);
             if (IntPtr.Zero == windowHandle)
             {
                 throw new PanAutomationException(RC.ERROR_DEVICES_AND_PRINTERS_NOT_OPENED);

@@ -5,7 +5,7 @@ using System.Text;
 namespace PanConnectionCS
 {
     /// <summary>
-    /// The user32 functions and constants that Window uses.
+    /// The user32 and shell32 functions and constants that Window uses.
     /// </summary>
     public static class WinAPI
     {
@@ -13,6 +13,7 @@ namespace PanConnectionCS
         public const uint WM_KEYDOWN = 0x0100;
         public const uint WM_KEYUP = 0x0101;
         public const uint BM_CLICK = 0x00F5;
+        public const uint SIGDN_NORMALDISPLAY = 0;
 
         public enum VirtualKeyCode : ushort
         {
@@ -69,5 +70,11 @@ namespace PanConnectionCS
 
         [DllImport("user32.dll")]
         public static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        public static extern int SHParseDisplayName(string pszName, IntPtr pbc, out IntPtr ppidl, uint sfgaoIn, out uint psfgaoOut);
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        public static extern int SHGetNameFromIDList(IntPtr pidl, uint sigdnName, [MarshalAs(UnmanagedType.LPWStr)] out string ppszName);
     }
 }

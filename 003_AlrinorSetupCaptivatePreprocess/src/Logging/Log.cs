@@ -30,7 +30,7 @@ namespace Alrinor.Setup.Captivate.Preprocess.Logging
         {
             // The timestamp is written with the invariant culture so log lines keep the same
             // format on every locale.
-            string logEntry = ((FormattableString)$"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff}\t{logLevel}\t{message}").ToString(NumberFormatInfo.InvariantInfo);
+            string logEntry = ((FormattableString)$"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff}\t{logLevel}\t{message}").ToString(CultureInfo.InvariantCulture);
             Console.Out.WriteLine(logEntry);
 
             if (!string.IsNullOrWhiteSpace(LogFilePath))

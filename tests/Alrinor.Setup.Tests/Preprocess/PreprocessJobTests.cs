@@ -56,7 +56,6 @@ namespace Alrinor.Setup.Tests.Preprocess
             temp.Write("old/CS/Alrinor Geosystems/Alrinor Captivate/System/Skip.txt", "skip");
             temp.Write("old/CS/Alrinor Geosystems/Alrinor Captivate/System/Fresh.dxx", "dxx");
             temp.Write("old/CS/Alrinor Geosystems/Alrinor Captivate/System/Site/sites.json", "sites");
-            Directory.CreateDirectory(Path.Combine(destination, "Alrinor Geosystems/Alrinor Captivate/System"));
 
             Assert.Equal(0, PreprocessRun.Run(temp.Path, configHome, out _, "/srcDataPath", source, "/destDataPath", destination));
 
