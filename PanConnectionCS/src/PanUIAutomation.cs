@@ -54,6 +54,7 @@ namespace PanConnectionCS
         public const int AUTOMATION_RETRY_DELAY_MS = 10;
         public const int CLOSE_WINDOW_MAX_RETRIES = 100;
         public const int MAX_NUMBER_OF_POPUP_MESSAGES_TO_CLOSE = 4;
+        private const int SELECT_DEVICE_MAX_ATTEMPTS = 10;
 
         static Timeout Timeouts;
         /// <summary>
@@ -81,7 +82,7 @@ namespace PanConnectionCS
             // the first window with this class name and title and could attach to a stale one.
             CloseAllDevicesAndPrintersWindows();
             WindowInfo window = OpenDevicesAndPrintersWindow(DEVICES_AND_PRINTERS_PATH);
-            EnsureMinimumWindowWidth(window.Handle);
+            EnsureMinimumWindowSize(window.Handle);
             AutomationElement explorerWindow = FindExplorerWindow();
             ExpandDevicesGroupControl(explorerWindow);
             SelectDevice(explorerWindow, settings.DeviceName);
@@ -161,16 +162,16 @@ namespace PanConnectionCS
 
         public static void CloseAllDevicesAndPrintersWindows()
         {
-            int rety = 0;
+            int retry = 0;
             // The retry cap stops an endless loop when a window refuses to close. With a limit of
             // 100, the check allows up to 101 attempts.
             while (Window.Exists(DEVICES_AND_PRINTERS_WINDOW_CLASS_NAME, DEVICES_AND_PRINTERS_WINDOW_NAME)
-                && rety <= CLOSE_WINDOW_MAX_RETRIES)
+                && retry <= CLOSE_WINDOW_MAX_RETRIES)
             {
                 IntPtr window = Window.Find(DEVICES_AND_PRINTERS_WINDOW_CLASS_NAME, DEVICES_AND_PRINTERS_WINDOW_NAME);
                 Window.Close(window);
                 Utilities.SleepNoLog(AUTOMATION_RETRY_DELAY_MS);
-                rety++;
+                retry++;
             }
         }
 
@@ -252,18 +253,17 @@ namespace PanConnectionCS
             {
                 throw new PanAutomationException(RC.ERROR_DEVICES_AND_PRINTERS_NOT_OPENED);
             }
-            // The named variable is handed to the call's out parameter, and its value is stored as
-            // ProcessId for the later pop-up search by process.
-            uint threadId = 0;
-            WinAPI.GetWindowThreadProcessId(windowHandle, out threadId);
-            return new WindowInfo() { Handle = windowHandle, ProcessId = threadId };
+            // The process id is kept for the later pop-up search by process.
+            uint processId = 0;
+            WinAPI.GetWindowThreadProcessId(windowHandle, out processId);
+            return new WindowInfo() { Handle = windowHandle, ProcessId = processId };
         }
 
         /// <summary>
         /// If either dimension is below the minimum, both are set to 1000, which keeps the window's
         /// position but can also shrink a dimension that was larger.
         /// </summary>
-        private static void EnsureMinimumWindowWidth(IntPtr winHandle)
+        private static void EnsureMinimumWindowSize(IntPtr winHandle)
         {
             System.Drawing.Rectangle screenRect = Window.GetPos(winHandle);
             if (screenRect.Width < DEVICES_AND_PRINTERS_WINDOW_MIN_WIDTH_PIXELS || screenRect.Height < DEVICES_AND_PRINTERS_WINDOW_MIN_HEIGHT_PIXELS) {
@@ -310,7 +310,7 @@ namespace PanConnectionCS
                         String groupControlName = groupControl.GetCurrentPropertyValue(AutomationElement.NameProperty) as String;
                         Logger.Log("Expanding group control " + groupControlName);
 
-                        ((ExpandCollapsePattern)pattern).Expand();
+                        ecPattern.Expand();
                         ExpandDevicesGroupControl(window);
                         return;
                     }
@@ -330,9 +330,8 @@ namespace PanConnectionCS
 
             Logger.Log("try to select device item: " + deviceName);
             AutomationElement deviceElement = null;
-            // The loop count reuses the retry delay constant, which gives 10 attempts. Each
-            // attempt is a search, a select and a scroll.
-            for (int i = 0; i < AUTOMATION_RETRY_DELAY_MS; i++)
+            // Each attempt is a search, a select and a scroll.
+            for (int i = 0; i < SELECT_DEVICE_MAX_ATTEMPTS; i++)
             {
                 deviceElement = Repeat<AutomationElement>(
                     () => window.FindFirst(TreeScope.Descendants, condition),
@@ -411,19 +410,17 @@ namespace PanConnectionCS
         /// </summary>
         private static AutomationElement FindConnectOrDisconnectButton(AutomationElement window)
         {
-            {
-                PropertyCondition findButton = new PropertyCondition(
-                    AutomationElement.AutomationIdProperty,
-                    CONNECT_DISCONNECT_BUTTON_AUTOMATION_ID);
+            PropertyCondition findButton = new PropertyCondition(
+                AutomationElement.AutomationIdProperty,
+                CONNECT_DISCONNECT_BUTTON_AUTOMATION_ID);
 
-                Logger.Log("find connect button");
-                var connectButton = Repeat<AutomationElement>(
-                                        () => window.FindFirst(TreeScope.Descendants, findButton),
-                                        e => e != null,
-                                        Timeouts.FIND_CONNECT_DISCONNECT_BUTTON_TIMEOUT_MS);
+            Logger.Log("find connect button");
+            var connectButton = Repeat<AutomationElement>(
+                                    () => window.FindFirst(TreeScope.Descendants, findButton),
+                                    e => e != null,
+                                    Timeouts.FIND_CONNECT_DISCONNECT_BUTTON_TIMEOUT_MS);
 
-                return connectButton;
-            }
+            return connectButton;
         }
 
 
@@ -441,9 +438,9 @@ namespace PanConnectionCS
             {
                 throw new PanAutomationException(RC.ERROR_DEVICES_AND_PRINTERS_SETTING_NOT_OPENED);
             }
-            uint threadId = 0;
-            WinAPI.GetWindowThreadProcessId(windowHandle, out threadId);
-            return new WindowInfo() { Handle = windowHandle, ProcessId = threadId };
+            uint processId = 0;
+            WinAPI.GetWindowThreadProcessId(windowHandle, out processId);
+            return new WindowInfo() { Handle = windowHandle, ProcessId = processId };
         }
 
         private static AutomationElement FindSettingsWindow()
@@ -452,10 +449,10 @@ namespace PanConnectionCS
                 AutomationElement.ClassNameProperty,
                 SETTINGS_WINDOW_CLASS_NAME);
 
-            PropertyCondition findSettingsControllWindow = new PropertyCondition(
+            PropertyCondition findSettingsWindowName = new PropertyCondition(
                 AutomationElement.NameProperty, SETTINGS_WINDOW_NAME);
 
-            Condition findCondition = new AndCondition(findSettingsWindow, findSettingsControllWindow);
+            Condition findCondition = new AndCondition(findSettingsWindow, findSettingsWindowName);
 
             Logger.Log("Find Settings window");
             var window = Repeat(()
@@ -503,9 +500,7 @@ namespace PanConnectionCS
                 AutomationElement.AutomationIdProperty, MORE_DEVICES_AND_PRINTER_SETTINGS_AUTOMATION_ID);
 
             Logger.Log("select device item");
-            AutomationElement moreDevicesAndPrintersSettingsItem = null;
-
-            moreDevicesAndPrintersSettingsItem = Repeat(
+            AutomationElement moreDevicesAndPrintersSettingsItem = Repeat(
                 () => automationElement.FindFirst(TreeScope.Descendants, moreDevicesAndPrintersSettingsCondition),
                 e => e != null,
                 Timeouts.DEFAULT_AUTOMATION_TIMEOUT_MS);
@@ -519,8 +514,7 @@ namespace PanConnectionCS
                 AutomationElement.AutomationIdProperty, BUTTON_AUTOMATION_ID);
 
             Logger.Log("Invoke More devices and printer settings item");
-            AutomationElement button = null;
-            button = Repeat(
+            AutomationElement button = Repeat(
                 () => moreDevicesAndPrintersSettingsItem.FindFirst(TreeScope.Descendants, buttonCondition),
                 e => e != null,
                 Timeouts.DEFAULT_AUTOMATION_TIMEOUT_MS);
@@ -544,13 +538,13 @@ namespace PanConnectionCS
         private static void OpenDevicesAndPrintersWindowFromImmersiveControlPanel()
         {
             WindowInfo bluetoothAndDevicesWindow = OpenBluetoothAndDevicesWindow();
-            EnsureMinimumWindowWidth(bluetoothAndDevicesWindow.Handle);
+            EnsureMinimumWindowSize(bluetoothAndDevicesWindow.Handle);
             AutomationElement settingsWindow = FindSettingsWindow();
             InvokeDevicesWindow(settingsWindow);
             // The window is looked up again after moving to Devices, since the element found
             // earlier may not reflect the new page.
-            AutomationElement settingsWindow2 = FindSettingsWindow();
-            InvokeMoreDevicesAndPrinterSettings(settingsWindow2);
+            AutomationElement devicesSettingsWindow = FindSettingsWindow();
+            InvokeMoreDevicesAndPrinterSettings(devicesSettingsWindow);
         }
 
 
@@ -560,23 +554,21 @@ namespace PanConnectionCS
         /// </summary>
         private static bool IsDeviceConnected(AutomationElement window)
         {
-            {
-                PropertyCondition findButton = new PropertyCondition(
-                    AutomationElement.AutomationIdProperty,
-                    CONNECT_DISCONNECT_BUTTON_AUTOMATION_ID);
-                PropertyCondition findDisconnectFromDeviceName = new PropertyCondition(
-                    AutomationElement.NameProperty,
-                    DISCONNECT_FROM_DEVICE_NETWORK_BUTTON_NAME);
+            PropertyCondition findButton = new PropertyCondition(
+                AutomationElement.AutomationIdProperty,
+                CONNECT_DISCONNECT_BUTTON_AUTOMATION_ID);
+            PropertyCondition findDisconnectFromDeviceName = new PropertyCondition(
+                AutomationElement.NameProperty,
+                DISCONNECT_FROM_DEVICE_NETWORK_BUTTON_NAME);
 
-                Condition findCondition = new AndCondition(findButton, findDisconnectFromDeviceName);
-                Logger.Log("find connect button");
-                AutomationElement connectDisconnectButton = Repeat<AutomationElement>(
-                    () => window.FindFirst(TreeScope.Descendants, findCondition),
-                    e => e != null,
-                    Timeouts.FIND_CONNECT_DISCONNECT_BUTTON_TIMEOUT_MS);
+            Condition findCondition = new AndCondition(findButton, findDisconnectFromDeviceName);
+            Logger.Log("find connect button");
+            AutomationElement connectDisconnectButton = Repeat<AutomationElement>(
+                () => window.FindFirst(TreeScope.Descendants, findCondition),
+                e => e != null,
+                Timeouts.FIND_CONNECT_DISCONNECT_BUTTON_TIMEOUT_MS);
 
-                return connectDisconnectButton != null;
-            }
+            return connectDisconnectButton != null;
         }
 
         private static AutomationElement FindContextMenu()
