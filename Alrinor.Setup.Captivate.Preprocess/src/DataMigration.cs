@@ -233,8 +233,7 @@ namespace Alrinor.Setup.Captivate.Preprocess
                 if (index != -1)
                 {
                     // Replace strips every ".bak" in the name, not only the suffix.
-                    var filename = f.Substring(index).Replace(".bak", "");
-                    return filename;
+                    return f.Substring(index).Replace(".bak", "");
                 }
             }
             return null;
@@ -338,8 +337,8 @@ namespace Alrinor.Setup.Captivate.Preprocess
         /// <param name="destDataPath"></param>
         private static void CopyDownloadedSwdcFiles(string srcDataPath, string destDataPath)
         {
-            var sourcePath = System.IO.Path.Combine(srcDataPath, CaptivateSystemRelativeFolder);
-            var destPath = System.IO.Path.Combine(destDataPath, CaptivateSystemRelativeFolder);
+            var sourcePath = Path.Combine(srcDataPath, CaptivateSystemRelativeFolder);
+            var destPath = Path.Combine(destDataPath, CaptivateSystemRelativeFolder);
             string searchPattern = "*.dxx";
             // Only files written in the last 15 minutes are copied, and they overwrite the
             // destination. For example, a file written 10 minutes ago is copied and one written 20
@@ -354,10 +353,10 @@ namespace Alrinor.Setup.Captivate.Preprocess
                 if((now - lastWriteTime).TotalMinutes < LIMIT_MIN) {
                     Log.Info("File copied:" + filePath);
                     var fileName = Path.GetFileName(filePath);
-                    var followingPath = Path.Combine(destPath, fileName);
+                    var targetFilePath = Path.Combine(destPath, fileName);
                     // CopyDirectory skips the System folder, so on a fresh destination it is made here.
                     Directory.CreateDirectory(destPath);
-                    File.Copy(filePath, followingPath, true);
+                    File.Copy(filePath, targetFilePath, true);
                 }
                 else
                 {
@@ -373,8 +372,8 @@ namespace Alrinor.Setup.Captivate.Preprocess
         /// <param name="destDataPath"></param>
         private static void CopyCaptivateSystemFiles(string srcDataPath, string destDataPath)
         {
-            var sourcePath = System.IO.Path.Combine(srcDataPath, CaptivateSystemRelativeFolder);
-            var destPath = System.IO.Path.Combine(destDataPath, CaptivateSystemRelativeFolder);
+            var sourcePath = Path.Combine(srcDataPath, CaptivateSystemRelativeFolder);
+            var destPath = Path.Combine(destDataPath, CaptivateSystemRelativeFolder);
 
             // Create the destination folders
             string[] foldersToCreate = new string[] { "DBX", "DBX/PZ90", "Site", "ReferenceFrames" };
@@ -431,7 +430,7 @@ namespace Alrinor.Setup.Captivate.Preprocess
 
             // Make a soft backup to the win32 layout
             string backupPath = filePath.Replace(".xml", ".win32.xml");
-            if (!System.IO.File.Exists(backupPath))
+            if (!File.Exists(backupPath))
             {
                 Log.Info("Found old win32 layout file, backup to:" + backupPath);
                 File.Copy(filePath, backupPath);
@@ -474,7 +473,7 @@ namespace Alrinor.Setup.Captivate.Preprocess
         /// <summary>
         /// Update CS30StartLayout.xml and CS35StartLayout.xml with version nobuild replaced
         /// </summary>
-        public static void HandleWindowsCustomization(Configuration.Config config)
+        public static void HandleWindowsCustomization(Config config)
         {
             Log.Info("version:" + config.VersionNoBuild);
 

@@ -10,7 +10,7 @@ namespace Alrinor.Setup.Captivate.Preprocess
         /// <summary>
         /// Each entry has the form "name:arg:arg", as parsed by Processes.Kill.
         /// </summary>
-        private static void KillProcesses(Alrinor.Setup.Captivate.Preprocess.Configuration.Config config)
+        private static void KillProcesses(Config config)
         {
             foreach (string item in config.ProcessesToClose)
             {
@@ -22,7 +22,7 @@ namespace Alrinor.Setup.Captivate.Preprocess
         {
             try
             {
-                var config = new Alrinor.Setup.Captivate.Preprocess.Configuration.Config(args);
+                var config = new Config(args);
                 Log.LogFilePath = config.LogFilePath;
                 Log.Info("Starting Alrinor Captivate setup preprocess");
                 Log.Info("Command line arguments: " + string.Join(" ", args));
