@@ -6,7 +6,7 @@ using Alrinor.Setup.Captivate.Setup;
 namespace Alrinor.Setup.Captivate.Mba.UI
 {
     /// <summary>
-    /// Page for MBA destination diretcory.
+    /// Page for MBA destination directory.
     /// </summary>
     [SuppressMessage("", "CC0091", Justification = CdafCodingGuidelines.AutomaticallyGenerated)]
     public partial class DestinationFolderPage : Page

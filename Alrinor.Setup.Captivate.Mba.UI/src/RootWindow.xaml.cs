@@ -15,8 +15,7 @@ public partial class RootWindow : Window, System.Windows.Forms.IWin32Window, ICo
         {
             // Returns IntPtr.Zero until the native window has been created, so owner dialogs need
             // the window shown first.
-            WindowInteropHelper windowInteropHelper = new WindowInteropHelper(this);
-            return windowInteropHelper.Handle;
+            return new WindowInteropHelper(this).Handle;
         }
     }
 

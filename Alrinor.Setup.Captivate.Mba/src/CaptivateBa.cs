@@ -95,11 +95,11 @@ namespace Alrinor.Setup.Captivate.Mba
         public static bool IsBurnUpgradeUninstallation()
         {
             string[] args = Environment.GetCommandLineArgs();
-            foreach (string pp in args)
+            foreach (string arg in args)
             {
                 // The match is exact and case-sensitive, so a differently cased switch is not
                 // recognised.
-                if (pp.Equals("-burn.related.upgrade"))
+                if (arg.Equals("-burn.related.upgrade"))
                 {
                     return true;
                 }
@@ -506,7 +506,7 @@ namespace Alrinor.Setup.Captivate.Mba
                 if (Command.Display == Display.Passive || Command.Display == Display.Full)
                 {
                     Logger.Log(LogLevel.Verbose,"Creating a UI.");
-                    CreateMainWndow(bundle);
+                    CreateMainWindow(bundle);
                     Application.Current.ShutdownMode = ShutdownMode.OnLastWindowClose;
                     Application.Current.Run();
                 }
@@ -565,7 +565,7 @@ namespace Alrinor.Setup.Captivate.Mba
             return true;
         }
 
-        private void CreateMainWndow(CaptivateBundle bundle)
+        private void CreateMainWindow(CaptivateBundle bundle)
         {
             RootWindow window = new RootWindow();
 

@@ -12,9 +12,7 @@ namespace Alrinor.Setup.Captivate.Mba
         /// <returns>True if status was failing, otherwise false.</returns>
         public static bool Failed(int status)
         {
-            // Passing the local parameter by ref leaves the caller's value untouched, and
-            // Succeeded only reads it.
-            return !Succeeded(ref status);
+            return !Succeeded(status);
         }
 
         /// <summary>
@@ -22,7 +20,7 @@ namespace Alrinor.Setup.Captivate.Mba
         /// </summary>
         /// <param name="status">Status value from native code.</param>
         /// <returns>True if status was successful or informational, otherwise false.</returns>
-        public static bool Succeeded(ref int status)
+        public static bool Succeeded(int status)
         {
             // The high bit of an HRESULT marks failure, so any negative value fails, while zero
             // and positive codes such as S_FALSE (1) count as success.

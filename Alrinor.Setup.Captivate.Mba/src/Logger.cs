@@ -95,7 +95,7 @@ namespace Alrinor.Setup.Captivate.Mba
 			if (type.IsEnum || type.IsPrimitive)
 			{
 				builder.AppendLine();
-				var message = type.IsEnum ? type.GetEnumName(argument) : argument?.ToString();
+				var message = type.IsEnum ? type.GetEnumName(argument) : argument.ToString();
 				builder.Append("\t\t" + message);
 				return;
 			}

@@ -16,8 +16,8 @@ namespace Alrinor.Setup.Captivate.Mba.ViewModel
 		private ICommand closeCommand;
 		private bool launchCaptivateSelected = true;
 
-		public CompleteViewModel(RootViewModel rootViewNodel, IInteractionService interactionService)
-			: base(rootViewNodel)
+		public CompleteViewModel(RootViewModel rootViewModel, IInteractionService interactionService)
+			: base(rootViewModel)
 		{
 			this.interactionService = interactionService ?? throw new ArgumentNullException(nameof(interactionService));
 		}
@@ -125,26 +125,26 @@ namespace Alrinor.Setup.Captivate.Mba.ViewModel
 			{
 				// Assumes at least one failed entry exists; the message is chosen from the
 				// earliest failure.
-				PackageExecutionHistoryEntry lastFailed = Bundle.PackageExecutionHistory.GetFirstFailed();
-				if (lastFailed.DetectResult == DetectResult.UnsupportedOperatingSystem)
+				PackageExecutionHistoryEntry firstFailed = Bundle.PackageExecutionHistory.GetFirstFailed();
+				if (firstFailed.DetectResult == DetectResult.UnsupportedOperatingSystem)
 					return Strings.OperatingSystemLaunchConditionFailed;
 
-				switch (lastFailed.PackageId)
+				switch (firstFailed.PackageId)
 				{
-					case "CaptivateBundle":
-						if (lastFailed.ErrorCode == SystemErrorCode.DowngradeDetected) return Strings.Downgrade_Warning;
+					case CaptivateBundle.BundlePackageId:
+						if (firstFailed.ErrorCode == SystemErrorCode.DowngradeDetected) return Strings.Downgrade_Warning;
 
-						if (lastFailed.DetectResult == DetectResult.NotInstalled) return Strings.BundleInstalledLaunchConditionFailed;
+						if (firstFailed.DetectResult == DetectResult.NotInstalled) return Strings.BundleInstalledLaunchConditionFailed;
 						break;
 
 					case "ClmFullPackage":
-						if (lastFailed.ErrorCode == SystemErrorCode.ProductVersion) return Strings.ClmInstallationFailedUpgradeNotPossible;
+						if (firstFailed.ErrorCode == SystemErrorCode.ProductVersion) return Strings.ClmInstallationFailedUpgradeNotPossible;
 
-						if (lastFailed.ErrorCode == SystemErrorCode.HotfixesNotFound) return Strings.ClmInstallationFailedHotfixNotFound;
+						if (firstFailed.ErrorCode == SystemErrorCode.HotfixesNotFound) return Strings.ClmInstallationFailedHotfixNotFound;
 
-						if (lastFailed.ErrorCode == SystemErrorCode.PackagesInUse) return Strings.ClmInstallationFailedPackagesInUse;
+						if (firstFailed.ErrorCode == SystemErrorCode.PackagesInUse) return Strings.ClmInstallationFailedPackagesInUse;
 
-						if (lastFailed.ErrorCode == SystemErrorCode.FailNoactionReboot) return Strings.ClmInstallationFailedRebootPending;
+						if (firstFailed.ErrorCode == SystemErrorCode.FailNoactionReboot) return Strings.ClmInstallationFailedRebootPending;
 
 						// Any other code for this package gets the general message rather than the
 						// generic failure text.
