@@ -18,7 +18,7 @@ namespace Alrinor.Setup.Captivate.Preprocess.Configuration
 
             LogFilePath = Path.Combine(Path.GetTempPath(),
                 $@"Alrinor.Setup.Captivate.Preprocess_{DateTime.Now:yyyyMMdd_HHmmss}.log");
-            ParseArgs(ref args);
+            ParseArgs(args);
         }
 
         public ActionType ActionType { get; private set; }
@@ -33,7 +33,7 @@ namespace Alrinor.Setup.Captivate.Preprocess.Configuration
 
         public string VersionNoBuild { get; private set; }
 
-        private void ParseArgs(ref string[] args)
+        private void ParseArgs(string[] args)
         {
             for (int i = 0; i < args.Length; i++)
             {
@@ -44,12 +44,12 @@ namespace Alrinor.Setup.Captivate.Preprocess.Configuration
                     throw new ArgumentException("Argument not recognized");
                 }
 
-                int argumentValueCount = ReadArgument(i, ref args);
+                int argumentValueCount = ReadArgument(i, args);
                 i += argumentValueCount;
             }
         }
 
-        private int ReadArgument(int index, ref string[] args)
+        private int ReadArgument(int index, string[] args)
         {
             switch (args[index])
             {
